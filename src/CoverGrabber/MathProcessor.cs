@@ -204,8 +204,9 @@ namespace CoverGrabber
                 if (iInfo[k].IsEnable &&
                     !resultMblockArr.getName().Equals(mArrArr[k].getName()) &&
                     tmpArr[k] <= min &&
+                    (!iInfo[index].IsEnable ||
                     Math.Sqrt((minVal - size) * (minVal - size)) >
-                    Math.Sqrt((iInfo[k].RealImageSize - size) * (iInfo[k].RealImageSize - size)))
+                    Math.Sqrt((iInfo[k].RealImageSize - size) * (iInfo[k].RealImageSize - size))))
                 {
                     min = tmpArr[k];
                     index = k;
