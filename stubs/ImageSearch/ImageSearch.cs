@@ -129,6 +129,10 @@ namespace ImageSearch
                 {
                     reply(stream, "404 Not Found", "text/plain", Encoding.ASCII.GetBytes("Not found"));
                 }
+                catch (IOException)
+                {
+                    // The client went away, as a cancelled download does.
+                }
             }
         }
 
