@@ -10,6 +10,22 @@ namespace CoverGrabberExample
     class Program
     {
         /// <summary>
+        /// Prints a call's return code, and the error where the call failed.
+        /// </summary>
+        /// <returns>True if the call returned 1.</returns>
+        static bool Failed(string call, int result, string error)
+        {
+            Console.WriteLine("{0}: {1}", call, result);
+
+            if (result == 1)
+            {
+                Console.WriteLine("Error: " + error);
+            }
+
+            return result == 1;
+        }
+
+        /// <summary>
         /// Usage: CoverGrabberExample.exe request linkCount sizeKb outputName
         /// </summary>
         static int Main(string[] args)
@@ -23,12 +39,8 @@ namespace CoverGrabberExample
             IAudioCDCoverSearch search = new AudioCDCoverSearch();
             int percent;
 
-            int result = search.Search(args[0], int.Parse(args[1]));
-            Console.WriteLine("Search: {0}", result);
-
-            if (result == 1)
+            if (Failed("Search", search.Search(args[0], int.Parse(args[1])), "the search could not start (no connection?)"))
             {
-                Console.WriteLine("Error: search could not start (no connection?)");
                 return 1;
             }
 
@@ -38,12 +50,8 @@ namespace CoverGrabberExample
                 search.GetRequestProgress(out percent);
             } while (percent != -1);
 
-            result = search.DownloadCover(int.Parse(args[2]));
-            Console.WriteLine("DownloadCover: {0}", result);
-
-            if (result == 1)
+            if (Failed("DownloadCover", search.DownloadCover(int.Parse(args[2])), "no cover to download"))
             {
-                Console.WriteLine("Error: no cover to download");
                 return 1;
             }
 
@@ -59,21 +67,9 @@ namespace CoverGrabberExample
                 return 1;
             }
 
-            result = search.SaveCover(args[3]);
-            Console.WriteLine("SaveCover: {0}", result);
-
-            if (result == 1)
+            if (Failed("SaveCover", search.SaveCover(args[3]), "the cover could not be saved") ||
+                Failed("SaveThumbnail", search.SaveThumbnail(args[3] + "_thumb"), "the thumbnail could not be saved"))
             {
-                Console.WriteLine("Error: the cover could not be saved");
-                return 1;
-            }
-
-            result = search.SaveThumbnail(args[3] + "_thumb");
-            Console.WriteLine("SaveThumbnail: {0}", result);
-
-            if (result == 1)
-            {
-                Console.WriteLine("Error: the thumbnail could not be saved");
                 return 1;
             }
 
