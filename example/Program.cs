@@ -48,7 +48,13 @@ namespace CoverGrabberExample
             {
                 Thread.Sleep(100);
                 search.GetRequestProgress(out percent);
-            } while (percent != -1);
+            } while (percent != -1 && percent != -2);
+
+            if (percent == -2)
+            {
+                Console.WriteLine("Error: the search failed");
+                return 1;
+            }
 
             if (Failed("DownloadCover", search.DownloadCover(int.Parse(args[2])), "no cover to download"))
             {

@@ -112,20 +112,36 @@ namespace CoverGrabber
                 HttpWebRequest req = (HttpWebRequest) WebRequest.Create(urlToSearch);
                 string response = string.Empty;
 
-                using (HttpWebResponse resp = 
-                    (HttpWebResponse) req.GetResponse())
+                try
                 {
-                    using (Stream stream = resp.GetResponseStream()) 
+                    using (HttpWebResponse resp = 
+                        (HttpWebResponse) req.GetResponse())
                     {
-                        using (StreamReader sr = new StreamReader(stream))
+                        using (Stream stream = resp.GetResponseStream()) 
                         {
-                            response = sr.ReadToEnd();
+                            using (StreamReader sr = new StreamReader(stream))
+                            {
+                                response = sr.ReadToEnd();
+                            }
                         }
                     }
+                }
+                catch (Exception ex) when (ex is WebException || ex is IOException)
+                {
+                    System.Console.WriteLine(ex.Message);
+                    percent = -2;
+                    return;
                 }
 
                 ResponseParcer rp = new ResponseParcer(response);
                 ImageInfo[] tmpInfo = rp.parseResponse();
+
+                // The results ran out before imgNumber images were found.
+                if (tmpInfo.Length == 0)
+                {
+                    percent = -2;
+                    return;
+                }
 
                 int k = i;
 

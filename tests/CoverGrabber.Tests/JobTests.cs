@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using CoverGrabber;
 using ImageSearch;
@@ -130,6 +131,28 @@ namespace CoverGrabber.Tests
             request.makeRequest().Join();
 
             Assert.Equal(20, request.getImageInfo().Length);
+
+            IAudioCDCoverSearch search = new AudioCDCoverSearch();
+
+            Assert.Equal(0, search.Search("Abbey Road", 22));
+            Assert.Equal(-2, WaitFor(search.GetRequestProgress));
+            Assert.Equal(1, search.DownloadCover(20));
+
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+                Assert.Equal(0, search.Search("Abbey Road", 1));
+                Assert.Equal(-2, WaitFor(search.GetRequestProgress));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
 
         [Fact]
