@@ -64,7 +64,7 @@ namespace CoverGrabber
                         do
                         {
                             tmpByte = stream.ReadByte();
-                            percent = (int)Math.Round((double)(counter * 100 / (size * 1000)));
+                            percent = (int)Math.Round((double)(counter * 100 / (Math.Max(size, 1) * 1000)));
                             if (percent > 100)
                             {
                                 percent = 100;
@@ -96,7 +96,7 @@ namespace CoverGrabber
                     }
                 }
             }
-            catch (WebException ex)
+            catch (Exception ex) when (ex is WebException || ex is IOException)
             {
                 System.Console.WriteLine(ex.Message);
                 bImage = null;

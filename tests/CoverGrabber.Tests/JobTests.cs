@@ -193,6 +193,12 @@ namespace CoverGrabber.Tests
             Assert.Equal(0, search.SaveCover(name));
             Assert.Equal(cover, File.ReadAllBytes(name + ".jpg"));
 
+            // A result without a size.
+            Downloader downloader = new Downloader("http://images.example.com/Gone.jpg");
+            downloader.downloadImageThread(0);
+            Assert.Equal(-1, downloader.getProgress());
+            Assert.Equal(cover, downloader.getByteImage());
+
             File.Delete(path);
             Assert.Equal(0, search.DownloadCover(10));
             Assert.Equal(-2, WaitFor(search.GetDownloadingProgress));
