@@ -40,7 +40,10 @@ namespace CoverGrabber
             {
                 using (System.IO.Stream stream = resp.GetResponseStream())
                 {
-                    picture = new Bitmap(stream);
+                    // GDI+ reads the image from its stream while the Bitmap lives.
+                    System.IO.MemoryStream memory = new System.IO.MemoryStream();
+                    stream.CopyTo(memory);
+                    picture = new Bitmap(memory);
                 }
             }
 
