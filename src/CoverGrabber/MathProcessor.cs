@@ -25,7 +25,7 @@ namespace CoverGrabber
         public MacroblockArray createMacroblockArray(Bitmap bitImage, string name)
         {
             int width = bitImage.Width / MACROBLOCK_WIDTH;
-            int height = bitImage.Height / MACROBLOCK_WIDTH;
+            int height = bitImage.Height / MACROBLOCK_HEIGHT;
 
             MacroblockArray mArr = new MacroblockArray(width, height, name);
 

@@ -89,9 +89,9 @@ namespace CoverGrabber
 
             tmpWidth /= imageInfo.Length;
 
-            int width = (int)(tmpWidth / 8);
+            int width = (int)(tmpWidth / MACROBLOCK_WIDTH);
 
-            return width * 8;
+            return width * MACROBLOCK_WIDTH;
         }
 
         /// <summary>
@@ -110,9 +110,9 @@ namespace CoverGrabber
 
             tmpHeight /= imageInfo.Length;
 
-            int height = (int)(tmpHeight / 8);
+            int height = (int)(tmpHeight / MACROBLOCK_HEIGHT);
 
-            return height * 8;
+            return height * MACROBLOCK_HEIGHT;
         }
 
         /// <summary>
