@@ -64,7 +64,7 @@ namespace CoverGrabber
                         do
                         {
                             tmpByte = stream.ReadByte();
-                            percent = (int)Math.Round((double)(counter * 100 / (Math.Max(size, 1) * 1000)));
+                            percent = counter * 100 / (Math.Max(size, 1) * 1000);
                             if (percent > 100)
                             {
                                 percent = 100;

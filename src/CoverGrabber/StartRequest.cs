@@ -143,8 +143,6 @@ namespace CoverGrabber
                     return;
                 }
 
-                int k = i;
-
                 for (int j = 0; j < tmpInfo.Length; j++)
                 {
                     if (i >= imgNumber)
@@ -152,11 +150,10 @@ namespace CoverGrabber
                         break;
                     }
 
-                    tmpArr[k] = tmpInfo[j];
+                    tmpArr[i] = tmpInfo[j];
 
                     i++;
-                    percent = (int)Math.Round((double)(i*100/imgNumber));
-                    k++;
+                    percent = i * 100 / imgNumber;
                 }
             }
 
