@@ -5,9 +5,9 @@ using Xunit;
 namespace CoverGrabber.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on, through the internal classes.
+    /// Parsing, macroblocks and the choice of a cover, through the internal classes.
     /// </summary>
-    public class RuleTests
+    public class InternalClassTests
     {
         private static object[] Fields(ImageInfo info)
         {

@@ -69,13 +69,13 @@ namespace CoverGrabber.Tests
     }
 
     /// <summary>
-    /// One test a job, through AudioCDCoverSearch as a COM client calls it.
+    /// The calls of AudioCDCoverSearch, made as a COM client makes them.
     /// </summary>
-    public class JobTests : IClassFixture<CoverServer>
+    public class AudioCDCoverSearchTests : IClassFixture<CoverServer>
     {
         private readonly CoverServer covers;
 
-        public JobTests(CoverServer covers)
+        public AudioCDCoverSearchTests(CoverServer covers)
         {
             this.covers = covers;
         }
