@@ -6,7 +6,7 @@ using System.Threading;
 namespace CoverGrabber
 {
     /// <summary>
-    /// Represents class Start.
+    /// Represents StartRequest class.
     /// </summary>
     class StartRequest
     {
